@@ -14,7 +14,6 @@ using System.Deployment.Application;
 using ERP.Domain.Components;
 using System.Data.SqlClient;
 
-using ERP.Domain.Components.Exporter;
 using ZetaLongPaths;
 
 namespace MiraRo
@@ -222,7 +221,7 @@ namespace MiraRo
             // start the erp client process
             var erpClientDirectoryPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location); 
 
-            string ServerDataDirectoryPath = ApplicationUpdatesStringsManager.DataDirectory;
+            string ServerDataDirectoryPath = ApplicationUpdatesManager.DataDirectory;
             string SetupVersion = ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
             string SetupURL = ApplicationDeployment.CurrentDeployment.UpdateLocation.OriginalString;
 

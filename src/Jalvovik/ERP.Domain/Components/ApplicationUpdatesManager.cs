@@ -1,0 +1,42 @@
+using System;
+using System.ComponentModel;
+using System.Deployment.Application;
+
+namespace ERP.Domain.Components
+{
+    public static class ApplicationUpdatesManager
+    {
+        public delegate void UpdateWillInstallEventArgs(ApplicationDeployment applicationDeployment, UpdateCheckInfo updateCheckInfo);
+        public delegate void UpdateCompletedEventArgs(ApplicationDeployment applicationDeployment, UpdateCheckInfo updateCheckInfo);
+        public delegate void UpdateErrorEventArgs(Exception exception, HandledEventArgs args);
+
+        public static string DataDirectory => ApplicationDeployment.CurrentDeployment.DataDirectory;
+
+        public static void StartUpdateProcess(UpdateWillInstallEventArgs updateWillInstall, DeploymentProgressChangedEventHandler updateProgressChanged,
+                                              UpdateCompletedEventArgs updateCompleted, UpdateErrorEventArgs updateError)
+        {
+            try
+            {
+                var deployment = ApplicationDeployment.CurrentDeployment;
+                var updateCheckInfo = deployment.CheckForDetailedUpdate();
+                if (!updateCheckInfo.UpdateAvailable)
+                {
+                    return;
+                }
+                updateWillInstall(deployment, updateCheckInfo);
+                deployment.UpdateProgressChanged += updateProgressChanged;
+                deployment.Update();
+                updateCompleted(deployment, updateCheckInfo);
+            }
+            catch (Exception exception)
+            {
+                var args = new HandledEventArgs();
+                updateError(exception, args);
+                if (!args.Handled)
+                {
+                    throw;
+                }
+            }
+        }
+    }
+}
