@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Deployment.Application;
+using System.Threading.Tasks;
 
 namespace ERP.Domain.Components
 {
@@ -25,7 +26,13 @@ namespace ERP.Domain.Components
                 }
                 updateWillInstall(deployment, updateCheckInfo);
                 deployment.UpdateProgressChanged += updateProgressChanged;
-                deployment.Update();
+                var update = new TaskCompletionSource<AsyncCompletedEventArgs>();
+                deployment.UpdateCompleted += (sender, args) => update.TrySetResult(args);
+                deployment.UpdateAsync();
+                if (update.Task.Result.Error != null)
+                {
+                    throw update.Task.Result.Error;
+                }
                 updateCompleted(deployment, updateCheckInfo);
             }
             catch (Exception exception)
