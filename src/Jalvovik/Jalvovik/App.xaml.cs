@@ -101,25 +101,25 @@ namespace MiraRo
 
         private void _copyConfigs(string path)
         {
-            var sourceDirectory = new ZlpDirectoryInfo(path);
+            var installationDirectory = new ZlpDirectoryInfo(path);
             var dirConfigsPath = DynaAssetsManager.GetClientConfigsPath();
             var filesToCopy = new ZlpDirectoryInfo(dirConfigsPath).GetFiles(SearchOption.TopDirectoryOnly);
 
-            foreach (var desFile in filesToCopy)
+            foreach (var sourceFile in filesToCopy)
             {
-                desFile.CopyTo(Path.Combine(sourceDirectory.FullName, desFile.Name), true);
+                sourceFile.CopyTo(Path.Combine(installationDirectory.FullName, sourceFile.Name), true);
             }
 
         }
 
         private void _copyUtilities(string path)
         {
-            var sourceDirectory = new ZlpDirectoryInfo(path);
+            var installationDirectory = new ZlpDirectoryInfo(path);
             var dirUtilitiesPath = DynaAssetsManager.GetClientUtilitiesPath();
 
             var filesToCopy = new ZlpDirectoryInfo(dirUtilitiesPath).GetFiles(SearchOption.TopDirectoryOnly);
 
-            var destinationPath = Path.Combine(sourceDirectory.FullName, AssetType.Utilities.ToString());
+            var destinationPath = Path.Combine(installationDirectory.FullName, AssetType.Utilities.ToString());
             Directory.CreateDirectory(destinationPath);
 
             foreach (var sourceFile in filesToCopy)
@@ -225,8 +225,8 @@ namespace MiraRo
             string SetupVersion = ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
             string SetupURL = ApplicationDeployment.CurrentDeployment.UpdateLocation.OriginalString;
 
-            var s = $@"""{ServerDataDirectoryPath}"" ""{SetupVersion}"" ""{SetupURL}""";
-            ProcessExtensions.Start(Path.Combine(erpClientDirectoryPath, $"{_erpProcessName}.exe"), s, BeforeErpProcessStart);
+            var arguments = $@"""{ServerDataDirectoryPath}"" ""{SetupVersion}"" ""{SetupURL}""";
+            ProcessExtensions.Start(Path.Combine(erpClientDirectoryPath, $"{_erpProcessName}.exe"), arguments, BeforeErpProcessStart);
         }
 
         private void _onErpProcessOutputDataReceived(object sender, DataReceivedEventArgs e)
